@@ -15,6 +15,7 @@ public sealed class MailServers : IDisposable
 
     public MailServers()
     {
+        MonoRegistry.MakeThreadSafe();
         int nDnsPort;
         using (UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             nDnsPort = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
