@@ -125,6 +125,27 @@ public class SelnoTiaTests : IClassFixture<MailServers>
     }
 
     [Fact]
+    public void CancelMailDelivery_StopsHeldDelivery_NextSendGoesOut()
+    {
+        WriteSettings("0", servers.nSlowSmtpPort, "sender@valid.test");
+        string sSubject = "Cancelled " + Guid.NewGuid(), sBody = WriteFile("body.txt", "x");
+        SendAndWait(() =>
+        {
+            int iRc = selnoTia.SendMail("anna@valid.test", "", sSubject, sBody, "ID");
+            Thread.Sleep(1000);
+            selnoTia.CancelMailDelivery();
+            return iRc;
+        });
+
+        Assert.Equal("CANCELLED!", Status("Status"));
+        Assert.Null(Arrived(sSubject));
+
+        WriteSettings("0", servers.nSmtpPort, "sender@valid.test");
+        SendAndWait(() => selnoTia.SendMail("anna@valid.test", "", "After " + sSubject, sBody, "ID"));
+        Assert.Equal("COMPLETED!", Status("Status"));
+    }
+
+    [Fact]
     public void SendMail_RecipientRefusedByServer()
     {
         SendAndWait(() => selnoTia.SendMail("refused@valid.test", "", "Refused", WriteFile("body.txt", "x"), "ID"));

@@ -114,6 +114,8 @@ namespace SelnoTia
 
         static string sMail_sMessageDataID;
 
+        static volatile bool bCancelMailDelivery;
+
         static int nValidationResult1;
         static int nValidationResult2;
         static int nValidationResult3;
@@ -559,6 +561,12 @@ namespace SelnoTia
                             smtp.SendTimeout = TimeoutTimer;
                             smtp.ReceiveTimeout = TimeoutTimer;
 
+                            if (bCancelMailDelivery)
+                                {
+                                StatusMessage.WriteSendStatusToRegistry_Cancel(nThreadNr);
+                                return (0);
+                                }
+
                             var status = smtp.SendMessage(mail);
 
                             smtp.Close();
@@ -720,6 +728,12 @@ namespace SelnoTia
                         smtp.SendTimeout = TimeoutTimer;
                         smtp.ReceiveTimeout = TimeoutTimer;
 
+                        if (bCancelMailDelivery)
+                            {
+                            StatusMessage.WriteSendStatusToRegistry_Cancel(nThreadNr);
+                            return (0);
+                            }
+
                         var status = smtp.SendMessage(mail);
 
                         smtp.Close();
@@ -762,6 +776,7 @@ namespace SelnoTia
         {
             // Copy delegate (thread-safe)
             var handler = OnSendMailCompleted;
+            bCancelMailDelivery = false;
 
                 ReadMailDocumentTypeFromRegistry();
 
@@ -817,6 +832,7 @@ namespace SelnoTia
         {
             // Copy delegate (thread-safe)
             var handler = OnSendMailCompleted;
+            bCancelMailDelivery = false;
 
             // call the Async method
             SendMailsX(
@@ -850,6 +866,7 @@ namespace SelnoTia
 
         public void CancelMailDelivery()
             {
+                bCancelMailDelivery = true;
             }
 
 
