@@ -1,8 +1,8 @@
 // Mends Mono's registry, the stand-in here for Windows' registry. Mono files each open key under its hive,
 // path and access, so when several threads open the same key at once the first Close drops the entry of
 // them all, and the others fail ("marked for deletion") or read an empty key. Windows' registry has no such
-// limit, and SelnoTia.SendMails opens its settings key from five threads at once. A host here (tests,
-// example) calls MonoRegistry.MakeThreadSafe() once: every open key then gets an entry of its own.
+// limit, and SelnoTia.SendMails opens its settings key from five threads at once. The tests, as the host
+// here, call MonoRegistry.MakeThreadSafe() once: every open key then gets an entry of its own.
 using System;
 using System.Collections;
 using System.Reflection;
