@@ -52,14 +52,16 @@ public class DralaRoTests
         }
     }
 
-    [Fact]
-    public void ConvertImageToPng_Resizes()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void ConvertImageToPngOrJpeg_Resizes(bool bPng)
     {
-        string sDest = Path.Combine(sDir, "out.png");
-        Assert.Equal(0, dralaRo.ConvertImageToPng(MakeImage(40, 30), sDest, 20, 10, 150));
+        string sSrc = MakeImage(40, 30), sDest = Path.Combine(sDir, bPng ? "out.png" : "out.jpg");
+        Assert.Equal(0, bPng ? dralaRo.ConvertImageToPng(sSrc, sDest, 20, 10, 150) : dralaRo.ConvertImageToJpeg(sSrc, sDest, 20, 10, 150));
         using (Bitmap bmp = new Bitmap(sDest))
         {
-            Assert.Equal(ImageFormat.Png, bmp.RawFormat);
+            Assert.Equal(bPng ? ImageFormat.Png : ImageFormat.Jpeg, bmp.RawFormat);
             Assert.Equal(new Size(20, 10), bmp.Size);
         }
     }
@@ -75,18 +77,6 @@ public class DralaRoTests
         using (Image src = new Bitmap(4, 4))
         using (Image img = (Image)resize.Invoke(null, new object[] { src, 2, 2, nDPI }))
             Assert.Equal(fExpected, img.HorizontalResolution);
-    }
-
-    [Fact]
-    public void ConvertImageToJpeg_Resizes()
-    {
-        string sDest = Path.Combine(sDir, "out.jpg");
-        Assert.Equal(0, dralaRo.ConvertImageToJpeg(MakeImage(40, 30), sDest, 16, 12, 120));
-        using (Bitmap bmp = new Bitmap(sDest))
-        {
-            Assert.Equal(ImageFormat.Jpeg, bmp.RawFormat);
-            Assert.Equal(new Size(16, 12), bmp.Size);
-        }
     }
 
     [Fact]

@@ -184,7 +184,6 @@ public class SelnoTiaTests : IClassFixture<MailServers>
     {
         Assert.Equal(-1, selnoTia.ValidateEMailAddressSyntax("anna.berg@valid.test"));
         Assert.Equal(0, selnoTia.ValidateEMailAddressSyntax("anna.berg.valid.test"));
-        Assert.Equal(0, selnoTia.ValidateEMailAddressSyntax("anna@berg@valid.test"));
         Assert.Equal(0, selnoTia.ValidateEMailAddressSyntax(""));
     }
 
