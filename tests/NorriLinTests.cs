@@ -13,8 +13,11 @@ public class NorriLinTests
     readonly string sDir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "norrilin-" + Path.GetRandomFileName())).FullName;
     readonly NorriLin.NorriLin norriLin = new NorriLin.NorriLin();
 
-    static object Status(string sName) =>
-        Registry.CurrentUser.OpenSubKey(@"Software\ZenveDex\MultiMailer\VerX\ExcelOpNET").GetValue(sName);
+    static object Status(string sName)
+    {
+        using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\ZenveDex\MultiMailer\VerX\ExcelOpNET"))
+            return key.GetValue(sName);
+    }
 
     static List<string[]> ReadRows(string sExcelFile)
     {

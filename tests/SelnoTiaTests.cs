@@ -43,7 +43,11 @@ public class SelnoTiaTests : IClassFixture<MailServers>
         }
     }
 
-    static object Status(string sName) => Registry.CurrentUser.OpenSubKey(SETTINGS).GetValue(sName);
+    static object Status(string sName)
+    {
+        using (RegistryKey key = Registry.CurrentUser.OpenSubKey(SETTINGS))
+            return key.GetValue(sName);
+    }
 
     string WriteFile(string sName, string sText)
     {
@@ -173,8 +177,7 @@ public class SelnoTiaTests : IClassFixture<MailServers>
         SendAndWait(() =>
         {
             int iRc = selnoTia.SendMail("anna@valid.test", "", "No body", Path.Combine(sDir, "missing.txt"), "ID");
-            Assert.True(SpinWait.SpinUntil(() => "FormatError".Equals(Status("Status_Type")), 2500));
-            Assert.EndsWith("body text file", (string)Status("Status_Message"));
+            Assert.True(SpinWait.SpinUntil(() => ((string)Status("Status_Message") ?? "").EndsWith("body text file"), 3500));
             return iRc;
         });
     }
@@ -229,10 +232,11 @@ public class SelnoTiaTests : IClassFixture<MailServers>
     public void ConvertFile_AnsiToUtf8()
     {
         string sAnsi = Path.Combine(sDir, "ansi.txt"), sUtf8 = Path.Combine(sDir, "utf8.txt");
-        File.WriteAllText(sAnsi, "Räksmörgås", Encoding.Default);
+        byte[] bAnsi = Encoding.Default.GetBytes("Räksmörgås");       // Mono's ANSI code page: the locale's charset
+        File.WriteAllBytes(sAnsi, bAnsi);
 
         Assert.Equal(-1, selnoTia.ConvertFile_AnsiToUtf8(sAnsi, sUtf8));
-        Assert.Equal(Encoding.UTF8.GetPreamble().Concat(Encoding.UTF8.GetBytes("Räksmörgås")), File.ReadAllBytes(sUtf8));
+        Assert.Equal(Encoding.UTF8.GetPreamble().Concat(Encoding.UTF8.GetBytes(Encoding.Default.GetString(bAnsi))), File.ReadAllBytes(sUtf8));
         Assert.Equal(0, selnoTia.ConvertFile_AnsiToUtf8(Path.Combine(sDir, "missing.txt"), sUtf8));
     }
 

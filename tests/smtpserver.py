@@ -1,6 +1,6 @@
 # Test SMTP servers for the SelnoTia tests, on 127.0.0.1 (Debian's python3-aiosmtpd).
 # Arguments: maildir port slowport. aiosmtpd's Mailbox handler keeps what arrives in the Maildir;
-# recipients starting with "refused" are refused; on the slow port EHLO answers after 3 seconds.
+# recipients starting with "refused" are refused; on the slow port EHLO answers after 4 seconds.
 import asyncio
 import sys
 from aiosmtpd.controller import Controller
@@ -24,7 +24,7 @@ class Handler(Mailbox):
         return responses
 
 
-for port, delay in ((int(sys.argv[2]), 0), (int(sys.argv[3]), 3)):
+for port, delay in ((int(sys.argv[2]), 0), (int(sys.argv[3]), 4)):
     Controller(Handler(sys.argv[1], delay), hostname="127.0.0.1", port=port).start()
 print("ready", flush=True)
 sys.stdin.read()
