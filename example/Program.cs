@@ -50,9 +50,11 @@ static class Program
         foreach (string sFile in Directory.GetFiles(sDir))
             Console.WriteLine("File: " + sFile + " (" + new FileInfo(sFile).Length + " bytes)");
         using (RegistryKey key = Registry.CurrentUser.OpenSubKey(SETTINGS))
+        {
             foreach (string sName in new[] { "Status", "Status_Code", "Status_Message", "Status_Error_Details", "SizeOf_Message" })
                 Console.WriteLine(sName + " = " + key.GetValue(sName));
 
-        return "COMPLETED!".Equals(Registry.CurrentUser.OpenSubKey(SETTINGS).GetValue("Status")) ? 0 : 1;
+            return "COMPLETED!".Equals(key.GetValue("Status")) ? 0 : 1;
+        }
     }
 }

@@ -22,12 +22,10 @@ namespace Limilabs.Mail
     internal class Mail : IMail
     {
         internal readonly MimeMessage Message;
-        readonly string sHtml;
 
-        internal Mail(MimeMessage message, string sHtml)
+        internal Mail(MimeMessage message)
         {
             Message = message;
-            this.sHtml = sHtml;
         }
 
         // The size of the message as it goes over SMTP: CRLF line ends, 7-bit transfer encodings
@@ -45,7 +43,7 @@ namespace Limilabs.Mail
 
         public string GetTextFromHtml()
         {
-            return MailBuilder.HtmlToText(sHtml ?? "");
+            return MailBuilder.HtmlToText(Message.HtmlBody ?? "");
         }
     }
 
@@ -114,7 +112,7 @@ namespace Limilabs.Mail
             body.HtmlBody = bHtml ? Html : null;
             body.TextBody = (bHtml && CreatePlainTextAutomatically) ? HtmlToText(Html) : Text;
             message.Body = body.ToMessageBody();
-            return new Mail(message, Html);
+            return new Mail(message);
         }
 
         // The text of an HTML document: no tags, scripts, styles or title; whitespace runs made one space
