@@ -226,6 +226,10 @@ public class SelnoTiaTests : IClassFixture<MailServers>
         string sClean = selnoTia.CleanHtml(sWordHtml);
         Assert.Equal("<p><b>Hej</b> <font color=red>Åsa</font></p>", sClean.Trim());
         Assert.Equal(0, selnoTia.HtmlContainsWordTags(sClean));
+
+        // A colour span left unclosed, alone or around a closed one, keeps its text
+        Assert.Equal("<p>Hej Åsa</p>", selnoTia.CleanHtml("<p>Hej <span style='color:red'>Åsa</p>"));
+        Assert.Equal("<p>Hej Åsa</p>", selnoTia.CleanHtml("<p><span style='color:red'>Hej <span style='color:blue'>Åsa</span></p>"));
     }
 
     [Fact]

@@ -39,6 +39,12 @@ namespace SmtpComponent_WordTagsCleaner
 						nIndex_2 = sNewHTML.IndexOf("</span>", nIndex_2 + 1);
 					}
 
+					//	No matching close tag, so leave this and the following spans as they are....
+					if (nIndex_2 < 0)
+					{
+						return sNewHTML;
+					}
+
 					//	Get the old tag and its 7 trailing characters: '</span>'...
 					sOldTag = sNewHTML.Substring(nIndex, nIndex_2 - nIndex + 7);
 
