@@ -113,18 +113,35 @@ public class SelnoTiaTests : IClassFixture<MailServers>
     }
 
     [Fact]
-    public void SendMails_FiveAtOnce()
+    public void SendMails_FiveAtOnce_TextAndHtml()
     {
-        string sTag = Guid.NewGuid().ToString(), sBody = WriteFile("body.txt", "Hej!");
-        SendAndWait(() => selnoTia.SendMails(
-            "a1@valid.test", "", "1 " + sTag, sBody, "a2@valid.test", "", "2 " + sTag, sBody,
-            "a3@valid.test", "", "3 " + sTag, sBody, "a4@valid.test", "", "4 " + sTag, sBody,
-            "a5@valid.test", "", "5 " + sTag, sBody, "ID5"), 0);
+        string sBody = WriteFile("body.txt", "Hej!");
+        string SendFive()
+        {
+            string sTag = Guid.NewGuid().ToString();
+            SendAndWait(() => selnoTia.SendMails(
+                "a1@valid.test", "", "1 " + sTag, sBody, "a2@valid.test", "", "2 " + sTag, sBody,
+                "a3@valid.test", "", "3 " + sTag, sBody, "a4@valid.test", "", "4 " + sTag, sBody,
+                "a5@valid.test", "", "5 " + sTag, sBody, "ID5"), 0);
+            for (int i = 1; i <= 5; i++)
+            {
+                Assert.Equal("COMPLETED!", Status("Status" + i));
+                Assert.Equal("a" + i + "@valid.test", Arrived(i + " " + sTag).To.Mailboxes.Single().Address);
+            }
+            return sTag;
+        }
 
+        SendFive();
+
+        // Each of the five threads reads the images and the attachment for its own mail
+        WriteSettings("1", servers.nSmtpPort, "sender@valid.test",
+            WriteFile("a.png", "1"), WriteFile("b.png", "2"), WriteFile("c.png", "3"), WriteFile("d.png", "4"), WriteFile("list.txt", "x"));
+        string sHtmlTag = SendFive();
         for (int i = 1; i <= 5; i++)
         {
-            Assert.Equal("COMPLETED!", Status("Status" + i));
-            Assert.Equal("a" + i + "@valid.test", Arrived(i + " " + sTag).To.Mailboxes.Single().Address);
+            MimeMessage message = Arrived(i + " " + sHtmlTag);
+            Assert.Equal(4, message.BodyParts.Count(p => p.ContentId != null));
+            Assert.Equal("list.txt", ((MimePart)message.Attachments.Single()).FileName);
         }
     }
 
@@ -170,16 +187,19 @@ public class SelnoTiaTests : IClassFixture<MailServers>
     }
 
     [Fact]
-    public void SendMail_UnreadableBodyFile_ReportsFileError()
+    public void SendMail_UnreadableBodyFile_ReportsFileError_SendsNothing()
     {
-        // The slow server holds the delivery, so the file error is seen before the delivery's own status.
-        WriteSettings("0", servers.nSlowSmtpPort, "sender@valid.test");
-        SendAndWait(() =>
+        foreach (string sDocumentType in new[] { "0", "1" })
         {
-            int iRc = selnoTia.SendMail("anna@valid.test", "", "No body", Path.Combine(sDir, "missing.txt"), "ID");
-            Assert.True(SpinWait.SpinUntil(() => ((string)Status("Status_Message") ?? "").EndsWith("body text file"), 3500));
-            return iRc;
-        });
+            WriteSettings(sDocumentType, servers.nSmtpPort, "sender@valid.test");
+            string sSubject = "No body " + Guid.NewGuid();
+            SendAndWait(() => selnoTia.SendMail("anna@valid.test", "", sSubject, Path.Combine(sDir, "missing.txt"), "ID"));
+
+            Assert.Equal("FAILED!", Status("Status"));
+            Assert.Equal(20005, Status("Status_Code"));
+            Assert.EndsWith("body text file", (string)Status("Status_Message"));
+            Assert.Null(Arrived(sSubject));
+        }
     }
 
     [Fact]

@@ -107,10 +107,11 @@ namespace SelnoTia
         static int iMail_ReadReceipt;
         static string sMail_XMailer;
 
-        static private int iNumberOfImages;
-        static private string[] sImagePath;
-        static private int iNumberOfAttachments;
-        static private string[] sAttachmentPath;
+        // Each send thread reads and keeps its own image and attachment paths (SendMails runs five at once)
+        [ThreadStatic] static private int iNumberOfImages;
+        [ThreadStatic] static private string[] sImagePath;
+        [ThreadStatic] static private int iNumberOfAttachments;
+        [ThreadStatic] static private string[] sAttachmentPath;
 
         static string sMail_sMessageDataID;
 
@@ -411,7 +412,7 @@ namespace SelnoTia
                 catch (Exception)
                 {
                     StatusMessage.WriteSendStatusToRegistry_FileError(sLanguage, 1, nThreadNr);
-                    return "";
+                    return null;
                 }
 
                 return sFileText;
@@ -480,6 +481,9 @@ namespace SelnoTia
 
                         nErrorPos = 14;
                         string sHtml = ReadMailBodyFromFile(sMail_Body_FilePath, nThreadNr);
+                        if (sHtml == null)
+                            return (0);
+
                         builder.Html = sHtml;
 
                         builder.CreatePlainTextAutomatically = true;
@@ -660,6 +664,9 @@ namespace SelnoTia
                     builder.Html = "";
 
                     string sText = ReadMailBodyFromFile(sMail_Body_FilePath, nThreadNr);
+                    if (sText == null)
+                        return (0);
+
                     builder.Text = sText;
 
                     nErrorPos = 15;
