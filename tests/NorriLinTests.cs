@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using Microsoft.Win32;
@@ -34,6 +35,23 @@ public class NorriLinTests
         return sExcel;
     }
 
+    // An Excel file as Excel writes it: cells with references, and empty cells left out or styled with no value
+    string MakeExcelFile(params Row[] rows)
+    {
+        string sExcel = Path.Combine(sDir, "cells.xlsx");
+        using (SpreadsheetDocument doc = SpreadsheetDocument.Create(sExcel, SpreadsheetDocumentType.Workbook))
+        {
+            WorkbookPart wbp = doc.AddWorkbookPart();
+            WorksheetPart wsp = wbp.AddNewPart<WorksheetPart>();
+            wsp.Worksheet = new Worksheet(new SheetData(rows));
+            wbp.Workbook = new Workbook(new Sheets(new Sheet { Id = wbp.GetIdOfPart(wsp), SheetId = 1, Name = "Blad1" }));
+        }
+        return sExcel;
+    }
+
+    static Cell TextCell(string sReference, string sText) =>
+        new Cell { CellReference = sReference, DataType = CellValues.String, CellValue = new CellValue(sText) };
+
     [Fact]
     public void ConvertToExcelFile_WritesRowsUpToMaxRows()
     {
@@ -60,6 +78,12 @@ public class NorriLinTests
 
         Assert.Equal(3, nColumns);
         Assert.Equal(new[] { "E-post", "Förnamn", "Efternamn" }, sTitles.Take(3));
+
+        // A styled header cell with no value is an empty title
+        sExcel = MakeExcelFile(new Row(TextCell("A1", "E-post"), new Cell { CellReference = "B1", StyleIndex = 1 }, TextCell("C1", "Namn")));
+        Assert.Equal(-1, norriLin.GetHeaderRowOfExcelFile(sExcel, 10, ref nColumns, ref sTitles));
+        Assert.Equal(3, nColumns);
+        Assert.Equal(new[] { "E-post", "", "Namn" }, sTitles.Take(3));
     }
 
     [Fact]
@@ -81,6 +105,16 @@ public class NorriLinTests
         Assert.Equal(new[] { "#1", "!anna@x.se", "!Anna", "!von Berg", "!", "!ACME", "!" }, sLines.Skip(1).Take(7));
         Assert.Equal(new[] { "#2", "!bo@x.se", "!Bo", "!Ek", "!", "!Öst AB" }, sLines.Skip(47).Take(6));
         Assert.Equal("###", sLines.Last());
+
+        // Columns past Z, found by the cells' references
+        sExcel = MakeExcelFile(new Row(TextCell("A1", "Email"), TextCell("AA1", "Level")),
+            new Row(TextCell("A2", "anna@x.se"), TextCell("B2", "Anna"), TextCell("AB2", "Gold")));
+        cIndex = new int[46];
+        cIndex[1] = 1;
+        cIndex[2] = 2;
+        cIndex[4] = 28;             // column AB
+        Assert.Equal(-1, norriLin.ConvertExcelFileToDataFile(sExcel, sData, ref cIndex, 28, 30, 1));
+        Assert.Equal(new[] { "#1", "!anna@x.se", "!Anna", "!", "!Gold", "!" }, File.ReadAllLines(sData, Latin1).Skip(1).Take(6));
     }
 
     [Theory]

@@ -260,7 +260,7 @@ namespace NorriLin
 											}
 											else
 											{
-												cellValue = c.CellValue!.InnerText;
+												cellValue = c.CellValue?.InnerText ?? "";
 											}
 
 											if (nI < nMaxColumns)
@@ -390,7 +390,10 @@ namespace NorriLin
 
 														if (sCellRef.Length > 0)
 														{
-															iRealIdx = sCellRef[0] - 'A';
+															// The column from all the reference's letters: A = 0, Z = 25, AA = 26, ...
+															iRealIdx = -1;
+															for (int nPos = 0; nPos < sCellRef.Length && Char.IsLetter(sCellRef[nPos]); nPos++)
+																iRealIdx = (iRealIdx + 1) * 26 + (sCellRef[nPos] - 'A');
 														}
 													}
 
