@@ -81,6 +81,7 @@ public class NorriLinTests
 
         // A styled header cell with no value is an empty title
         sExcel = MakeExcelFile(new Row(TextCell("A1", "E-post"), new Cell { CellReference = "B1", StyleIndex = 1 }, TextCell("C1", "Namn")));
+        nColumns = 0;
         Assert.Equal(-1, norriLin.GetHeaderRowOfExcelFile(sExcel, 10, ref nColumns, ref sTitles));
         Assert.Equal(3, nColumns);
         Assert.Equal(new[] { "E-post", "", "Namn" }, sTitles.Take(3));
