@@ -66,7 +66,7 @@ namespace DralaRo
                 using Graphics draw = Graphics.FromImage(img);
                 stringSize = draw.MeasureString(titleText, fnt);
                 bSizeKnown = true;
-            };
+            }
             if (bSizeKnown)
             {
                 if ((int)stringSize.Width > 0 && (int)stringSize.Height > 0)
@@ -78,7 +78,6 @@ namespace DralaRo
                         using Brush textBrush = new SolidBrush(ctext);
                         draw.DrawString(titleText, fnt, textBrush, 0f, 0f);
                     }
-                    ;
                     img.Save(filename, ImageFormat.Png);
                 }
             }
