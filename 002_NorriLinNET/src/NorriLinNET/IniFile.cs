@@ -69,10 +69,7 @@ namespace FenneNix
 				string Section,
 				string Key)
 		{
-			int C;
-			C = GetPrivateProfileInt(Section, Key, 0, this.path);
-
-			return (C);
+			return GetPrivateProfileInt(Section, Key, 0, this.path);
 		}
 	}
 }

@@ -108,15 +108,15 @@ namespace NorriLin
 						nErrPoint = 3;
 						// Get the main document part.
 						WorkbookPart? workbookPart = ExcelFile.WorkbookPart;
-						WorksheetPart orginalVisibleSheet = workbookPart.WorksheetParts.First();
-						String origninalSheetId = workbookPart.GetIdOfPart(orginalVisibleSheet);
+						WorksheetPart originalVisibleSheet = workbookPart.WorksheetParts.First();
+						String originalSheetId = workbookPart.GetIdOfPart(originalVisibleSheet);
 
 						// 4. Create a new work sheet part and get its ID
 						WorksheetPart replacementPart = workbookPart.AddNewPart<WorksheetPart>();
 						string replacementPartId = workbookPart.GetIdOfPart(replacementPart);
 
 						// 5 & 6. Create a reader for the original sheet and a writer for the new one
-						OpenXmlReader reader = OpenXmlReader.Create(orginalVisibleSheet);
+						OpenXmlReader reader = OpenXmlReader.Create(originalVisibleSheet);
 						OpenXmlWriter writer = OpenXmlWriter.Create(replacementPart);
 
 						StreamReader Data = new StreamReader(sSrcTextFile, System.Text.Encoding.GetEncoding("iso-8859-1"));
@@ -191,11 +191,11 @@ namespace NorriLin
 						writer.Close();
 
 						// 8. Change the element associated with the originalVisibleSheet to the one that contains the new work sheet
-						Sheet sheet = workbookPart.Workbook.Descendants<Sheet>().Where(s => s.Id.Value.Equals(origninalSheetId)).First();
+						Sheet sheet = workbookPart.Workbook.Descendants<Sheet>().Where(s => s.Id.Value.Equals(originalSheetId)).First();
 						sheet.Id.Value = replacementPartId;
 
 						// 9. Remove the originalSheet from the package
-						workbookPart.DeletePart(orginalVisibleSheet);
+						workbookPart.DeletePart(originalVisibleSheet);
 
 						WriteStatusToRegistry(0, "OK", 0);
 						return -1;
@@ -298,7 +298,7 @@ namespace NorriLin
 
 
 		/***********************************************************************************/
-		/** Konvertera en Excelfil med godtyckligt utseende (men med "bra" kolumninneh†llrader) **/
+		/** Konvertera en Excelfil med godtyckligt utseende (men med "bra" kolumninnehållrader) **/
 		/** till en semi-standardiserad datafil i MultiMailers standarformat.				   **/
 		/***********************************************************************************/
 
@@ -372,7 +372,7 @@ namespace NorriLin
 												{
 													if (c.CellValue != null)
 													{
-														cellValue = c.CellValue!.InnerText;
+														cellValue = c.CellValue.InnerText;
 													}
 													else
 													{
@@ -386,7 +386,7 @@ namespace NorriLin
 
 													if (c.CellReference != null)
 													{
-														string sCellRef = (c.CellReference).ToString()!;
+														string sCellRef = c.CellReference.ToString()!;
 
 														if (sCellRef.Length > 0)
 														{
@@ -458,26 +458,26 @@ namespace NorriLin
 													if (nCIndex == 2 || nCIndex == 3)
 													{
 														if (nCIndex == 2)
-															Data!.WriteLine("!" + sFirstName.Trim().Replace("\t", ""));
+															Data.WriteLine("!" + sFirstName.Trim().Replace("\t", ""));
 
 														if (nCIndex == 3)
-															Data!.WriteLine("!" + sLastName.Trim().Replace("\t", ""));
+															Data.WriteLine("!" + sLastName.Trim().Replace("\t", ""));
 													}
 													else
 													{
 														if (cIndex_ExcelSheet[nCIndex] > 0)
 														{
-															Data!.WriteLine("!" + CellArray[cIndex_ExcelSheet[nCIndex] - 1].Trim().Replace("\t", ""));
+															Data.WriteLine("!" + CellArray[cIndex_ExcelSheet[nCIndex] - 1].Trim().Replace("\t", ""));
 														}
 														else
 														{
-															Data!.WriteLine("!");
+															Data.WriteLine("!");
 														}
 													}
 												}
 												else
 												{
-													Data!.WriteLine("!");
+													Data.WriteLine("!");
 												}
 											}
 
@@ -489,7 +489,7 @@ namespace NorriLin
 								}
 							}
 
-							Data!.WriteLine("###");
+							Data.WriteLine("###");
 						}
 					}
 					WriteStatusToRegistry(0, "OK", 0);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DocumentFormat.OpenXml;
 
 namespace IxdeDor
 {
@@ -67,7 +66,7 @@ namespace IxdeDor
                 DocumentFormat.OpenXml.Spreadsheet.SheetData sheetData = new DocumentFormat.OpenXml.Spreadsheet.SheetData();
 
                 DocumentFormat.OpenXml.Spreadsheet.SheetViews sheetViews1 = new DocumentFormat.OpenXml.Spreadsheet.SheetViews();
-                DocumentFormat.OpenXml.Spreadsheet.SheetView sheetView1 = new DocumentFormat.OpenXml.Spreadsheet.SheetView() { ShowGridLines = false, WorkbookViewId = (UInt32Value)0U };
+                DocumentFormat.OpenXml.Spreadsheet.SheetView sheetView1 = new DocumentFormat.OpenXml.Spreadsheet.SheetView() { ShowGridLines = false, WorkbookViewId = 0U };
                 sheetViews1.Append(sheetView1);
                 worksheet.Append(sheetViews1);
 
@@ -77,115 +76,115 @@ namespace IxdeDor
                 columns.Append(CreateColumnData(3, 58));
                 worksheet.Append(columns);
 
-                DocumentFormat.OpenXml.Spreadsheet.Row row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)1U };
+                DocumentFormat.OpenXml.Spreadsheet.Row row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = 1U };
                 row.Append(CellA(sReportTitle.ToUpper(), 1));
                 row.Append(CellB(sDelivery.ToUpper(), 1));
                 row.Append(CellC(sCreatedDate, 1));
                 sheetData.Append(row);
 
-                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)2U };
+                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = 2U };
                 row.Append(CellA("", 2));
                 sheetData.Append(row);
 
-                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)3U };
+                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = 3U };
                 row.Append(CellA((bSwedish) ? "Utskicksdatum:" : "Delivery date:", 3));
                 sData = iniRead.IniGetStr("StatisticsData", "Date");
                 row.Append(CellB(sData, 3));
                 sheetData.Append(row);
 
-                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)4U };
+                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = 4U };
                 row.Append(CellA((bSwedish) ? "Utskicksnummer:" : "Mailing number:", 4));
                 sData = iniRead.IniGetStr("MailingNumber", "MailingNumber");
                 row.Append(CellB(sData, 4));
                 sheetData.Append(row);
 
-                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)5U };
+                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = 5U };
                 row.Append(CellA((bSwedish) ? "Kampanj:" : "Campaign:", 5));
                 sData = iniRead.IniGetStr("TextData", "CampaignName");
                 row.Append(CellB(sData, 5));
                 sheetData.Append(row);
 
-                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)6U };
+                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = 6U };
                 row.Append(CellA((bSwedish) ? "Kategori:" : "Category:", 6));
                 sData = iniRead.IniGetStr("TextData", "Category");
                 row.Append(CellB(sData, 6));
                 sheetData.Append(row);
 
-                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)7U };
+                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = 7U };
                 row.Append(CellA((bSwedish) ? "Ämne:" : "Subject:", 7));
                 sData = iniRead.IniGetStr("TextData", "NewsletterSubject");
                 row.Append(CellB(sData, 7));
                 sheetData.Append(row);
 
-                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)8U };
+                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = 8U };
                 row.Append(CellA("", 8));
                 sheetData.Append(row);
 
-                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)9U };
+                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = 9U };
                 row.Append(CellA((bSwedish) ? "Filnamn - nyhetsbrev:" : "Filename - newsletter:", 9));
                 sData = iniRead.IniGetStr("TextData", "NewsletterFilename");
                 row.Append(CellB(sData, 9));
                 sheetData.Append(row);
 
-                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)10U };
+                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = 10U };
                 row.Append(CellA((bSwedish) ? "Filnamn - mailinglista:" : "Filename - mailing list:", 10));
                 sData = iniRead.IniGetStr("TextData", "MailingList");
                 row.Append(CellB(sData, 10));
                 sheetData.Append(row);
 
-                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)11U };
+                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = 11U };
                 row.Append(CellA("", 11));
                 sheetData.Append(row);
 
-                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)12U };
+                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = 12U };
                 row.Append(CellA(sStatTitle.ToUpper(), 12));
                 sheetData.Append(row);
 
-                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)13U };
+                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = 13U };
                 row.Append(CellA((bSwedish) ? "Totalt skickade:" : "Total sent:", 13));
                 sData = iniRead.IniGetStr("StatisticsData", "TotalSent");
                 row.Append(CellB(sData, 13));
                 sheetData.Append(row);
 
-                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)14U };
+                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = 14U };
                 row.Append(CellA((bSwedish) ? "Öppnade:" : "Opened:", 14));
                 sData = iniRead.IniGetStr("StatisticsData", "Opened");
                 row.Append(CellB(sData, 14));
                 sheetData.Append(row);
 
-                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)15U };
+                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = 15U };
                 row.Append(CellA((bSwedish) ? "Öppnade (%):" : "Opened (%):", 15));
                 sData = iniRead.IniGetStr("StatisticsData", "OpenedP");
                 row.Append(CellB(sData, 15));
                 sheetData.Append(row);
 
-                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)16U };
+                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = 16U };
                 row.Append(CellA((bSwedish) ? "Klickade:" : "Clicked:", 16));
                 sData = iniRead.IniGetStr("StatisticsData", "Clicked");
                 row.Append(CellB(sData, 16));
                 sheetData.Append(row);
 
-                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)17U };
+                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = 17U };
                 row.Append(CellA((bSwedish) ? "Klickade (%):" : "Clicked (%):", 17));
                 sData = iniRead.IniGetStr("StatisticsData", "ClickedP");
                 row.Append(CellB(sData, 17));
                 sheetData.Append(row);
 
-                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)18U };
+                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = 18U };
                 row.Append(CellA((bSwedish) ? "Studsar (%):" : "Bounces (%):", 18));
                 sData = iniRead.IniGetStr("StatisticsData", "BouncesP");
                 row.Append(CellB(sData, 18));
                 sheetData.Append(row);
 
-                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)19U };
+                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = 19U };
                 row.Append(CellA("", 19));
                 sheetData.Append(row);
 
-                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)20U };
+                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = 20U };
                 row.Append(CellA(sClickedLinks.ToUpper(), 20));
                 sheetData.Append(row);
 
-                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)21U };
+                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = 21U };
                 row.Append(CellA((bSwedish) ? "Klickar" : "Clicks", 21));
                 row.Append(CellB((bSwedish) ? "Länktext" : "Link text", 21));
                 row.Append(CellC((bSwedish) ? "Länk" : "Link", 21));
@@ -221,7 +220,7 @@ namespace IxdeDor
 
                 for (int i = 0; i < lClickedLinks.Count(); i++)
                 {
-                    row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)nRow };
+                    row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = nRow };
                     sRow = lClickedLinks[i].Split(cDelimiters, StringSplitOptions.None);
                     row.Append(CellA(sRow[1], nRow));
                     row.Append(CellB(sRow[2], nRow));
@@ -230,28 +229,28 @@ namespace IxdeDor
                     nRow++;
                 }
 
-                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)nRow };
+                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = nRow };
                 row.Append(CellA((bSwedish) ? "Totalt" : "Total", nRow));
                 sheetData.Append(row);
                 nRow++;
 
-                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)nRow };
+                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = nRow };
                 sData = iniRead.IniGetStr("ClickedLinksTotalCount", "NumberOfClickedLinks");
                 row.Append(CellA(sData, nRow));
                 sheetData.Append(row);
                 nRow++;
 
-                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)nRow };
+                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = nRow };
                 row.Append(CellA("", nRow));
                 sheetData.Append(row);
                 nRow++;
 
-                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)nRow };
+                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = nRow };
                 row.Append(CellA(sWho.ToUpper(), nRow));
                 sheetData.Append(row);
                 nRow++;
 
-                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)nRow };
+                row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = nRow };
                 row.Append(CellA("", nRow));
                 sheetData.Append(row);
                 nRow++;
@@ -263,7 +262,7 @@ namespace IxdeDor
                     sData = (bSwedish) ? "Länken " : "Link ";
                     sData += sRow[3];
 
-                    row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)nRow };
+                    row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = nRow };
                     DocumentFormat.OpenXml.Spreadsheet.Cell cell = new DocumentFormat.OpenXml.Spreadsheet.Cell();
                     cell.DataType = DocumentFormat.OpenXml.Spreadsheet.CellValues.String;
                     cell.CellValue = new DocumentFormat.OpenXml.Spreadsheet.CellValue(sData);
@@ -278,7 +277,7 @@ namespace IxdeDor
                     {
                         string cNameKey = "E" + (j + 1).ToString();
                         sData = iniRead.IniGetStr(key, cNameKey);
-                        row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)nRow };
+                        row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = nRow };
                         cell = new DocumentFormat.OpenXml.Spreadsheet.Cell();
                         cell.DataType = DocumentFormat.OpenXml.Spreadsheet.CellValues.String;
                         cell.CellValue = new DocumentFormat.OpenXml.Spreadsheet.CellValue(sData);
@@ -288,7 +287,7 @@ namespace IxdeDor
                         nRow++;
                     }
 
-                    row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = (UInt32Value)nRow };
+                    row = new DocumentFormat.OpenXml.Spreadsheet.Row() { RowIndex = nRow };
                     row.Append(CellA("", nRow));
                     sheetData.Append(row);
                     nRow++;
