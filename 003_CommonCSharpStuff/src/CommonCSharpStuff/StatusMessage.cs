@@ -13,19 +13,19 @@ namespace SmtpComponent_StatusMessages
 
 		private static bool StartsWith3DigitResponseCode(string sMessage)
 		{
-			bool nDigit1, nDigit2, nDigit3, nDelim1;
+			bool bDigit1, bDigit2, bDigit3, bDelim1;
 
 			if (sMessage == null || sMessage.Length < 4)
 			{
 				return false;
 			}
 
-			nDigit1 = Char.IsDigit(sMessage, 0);
-			nDigit2 = Char.IsDigit(sMessage, 1);
-			nDigit3 = Char.IsDigit(sMessage, 2);
-			nDelim1 = (sMessage[3] == ' ');
+			bDigit1 = Char.IsDigit(sMessage, 0);
+			bDigit2 = Char.IsDigit(sMessage, 1);
+			bDigit3 = Char.IsDigit(sMessage, 2);
+			bDelim1 = (sMessage[3] == ' ');
 
-			return (nDigit1 & nDigit2 & nDigit3 & nDelim1);
+			return (bDigit1 & bDigit2 & bDigit3 & bDelim1);
 		}
 
 

@@ -113,8 +113,6 @@ namespace SelnoTia
         [ThreadStatic] static private int iNumberOfAttachments;
         [ThreadStatic] static private string[] sAttachmentPath;
 
-        static string sMail_sMessageDataID;
-
         static volatile bool bCancelMailDelivery;
 
         static int nValidationResult1;
@@ -329,7 +327,7 @@ namespace SelnoTia
                 }
                 catch (Exception)
                     {
-                        StatusMessage.WriteSendStatusToRegistry_FileError(sLanguage, 2, nThreadNr);
+                        StatusMessage.WriteSendStatusToRegistry_FileError(sLanguage, StatusMessage.FILETYPE_IMAGE, nThreadNr);
                     }
             }
 
@@ -373,7 +371,7 @@ namespace SelnoTia
                 }
                 catch (Exception)
                     {
-                        StatusMessage.WriteSendStatusToRegistry_FileError(sLanguage, 3, nThreadNr);
+                        StatusMessage.WriteSendStatusToRegistry_FileError(sLanguage, StatusMessage.FILETYPE_ATTACHMENT, nThreadNr);
                     }
             }
 
@@ -411,7 +409,7 @@ namespace SelnoTia
                 }
                 catch (Exception)
                 {
-                    StatusMessage.WriteSendStatusToRegistry_FileError(sLanguage, 1, nThreadNr);
+                    StatusMessage.WriteSendStatusToRegistry_FileError(sLanguage, StatusMessage.FILETYPE_BODY, nThreadNr);
                     return null;
                 }
 
@@ -1105,7 +1103,6 @@ namespace SelnoTia
                 builder.Html = sMailBody;
 
                 IMail email = builder.Create();
-                var mail = SmtpMail.CreateFrom(email);
 
                 string sText = email.GetTextFromHtml();
 
